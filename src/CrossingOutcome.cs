@@ -1,0 +1,11 @@
+namespace KSArmory;
+
+/// <summary>
+/// Through is zero, so an unset CrossingOutcome reads as passing through.
+/// </summary>
+internal enum CrossingOutcome
+{
+    Through,
+    Stopped,
+    Glanced
+}

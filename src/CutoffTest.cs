@@ -1,0 +1,13 @@
+namespace KSArmory;
+
+/// <summary>
+/// None is zero, so an unset CutoffTest selects no cutoff test.
+/// </summary>
+internal enum CutoffTest
+{
+    None,
+    Threshold,
+    PulseQuantum,
+    Countdown,
+    Backstop
+}
