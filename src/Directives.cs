@@ -30,5 +30,5 @@ global using UiTools.Extensions;
 global using BodyId = int;
 global using BodyIndex = int;
 global using BodyKey = uint;
-global using random = Random;
+global using random = System.Random;
 global using Random = Brutal.Numerics.Random;

@@ -89,13 +89,15 @@ internal readonly record struct MagneticDipole(double3 Centre, double3 Axis, dou
         // Equatorial crossing distance of this field line, r = shell·cos²λ.
         double shell = distance / (1.0 - sinAt * sinAt);
         double latitudeAt = Math.Asin(sinAt);
+        // A copy, since a struct's local functions cannot read this once handed on as a delegate.
+        double3 centre = Centre;
 
         double3 At(double latitude)
         {
             double cos = Math.Cos(latitude);
             // Above measures from the origin, not Centre, so offsets of Centre shift the
             // footpoints.
-            return Centre + (east * cos + axis * Math.Sin(latitude)) * (shell * cos * cos);
+            return centre + (east * cos + axis * Math.Sin(latitude)) * (shell * cos * cos);
         }
         double Above(double latitude) => Vec.Len(At(latitude)) - footRadius;
 

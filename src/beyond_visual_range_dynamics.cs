@@ -20,7 +20,7 @@ public sealed class DecoyProfile
     public required DecoyKind Kind { get; init; }
 
     /// <summary>Band the decoy works against: infrared for flares, radar for everything else.</summary>
-    public SeekerBand Fools => Kind == DecoyKind.Infrared ? SeekerBand.Infrared : SeekerBand.Radar;
+    public SeekerBand Fools => Kind == DecoyKind.Flare ? SeekerBand.Infrared : SeekerBand.Radar;
 
     /// <summary>
     /// Peak apparent signature, dimensionless, in the same units a target's signature is in.
