@@ -12,6 +12,7 @@ public sealed class DecoyTests
         Assert.Equal(0, flare.SignatureAt(4));
         Assert.Equal(0, flare.SignatureAt(-1));
         Assert.Equal(SeekerBand.Infrared, flare.Fools);
+        Assert.Equal(SeekerBand.Radar, new DecoyProfile { Name = "c", DisplayName = "C", Kind = DecoyKind.Chaff }.Fools);
     }
 
     private static DispenserProfile Magazine(DecoyKind kind, int count, int salvo) =>

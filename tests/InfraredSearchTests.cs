@@ -34,6 +34,6 @@ public sealed class InfraredSearchTests
         Assert.True(InfraredSearch.Sees(sensor, 2, new double3(0, 0, 1400), new double3(0, 0, 1500), 0, 0, double3.Zero, 1000));
 
         var lenient = new SensorProfile { Name = "IR", DisplayName = "IR", IrThresholdWPerM2 = 0.15f, LookDownPenalty = 0.5f };
-        Assert.False(InfraredSearch.Sees(lenient, 0.29, 100, 0, 0, againstGround: true));
+        Assert.False(InfraredSearch.Sees(lenient, 1, 100, 0, 0, againstGround: true));
     }
 }
