@@ -60,7 +60,6 @@ internal static class Catalogue
     {
         var launchers = launcherParts.ToHashSet(StringComparer.Ordinal);
         _launchers.RemoveAll(l => launchers.Contains(l.PartId));
-        _disabled.UnionWith(launchers);
         _disabled.UnionWith(parts);
     }
 

@@ -13,15 +13,12 @@ public struct double3 : IEquatable<double3>
 
     public static double3 operator +(double3 a, double3 b) => new(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
     public static double3 operator -(double3 a, double3 b) => new(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-    public static double3 operator -(double3 a) => new(-a.X, -a.Y, -a.Z);
     public static double3 operator *(double3 a, double s) => new(a.X * s, a.Y * s, a.Z * s);
-    public static double3 operator *(double s, double3 a) => a * s;
     public static double3 operator /(double3 a, double s) => new(a.X / s, a.Y / s, a.Z / s);
 
     public bool Equals(double3 other) => X.Equals(other.X) && Y.Equals(other.Y) && Z.Equals(other.Z);
     public override bool Equals(object? obj) => obj is double3 other && Equals(other);
     public override int GetHashCode() => HashCode.Combine(X, Y, Z);
-    public override string ToString() => $"({X}, {Y}, {Z})";
 }
 
 /// <summary>A vector of two floats.</summary>
@@ -72,9 +69,9 @@ public static class Double3Ex
 }
 
 /// <summary>The engine's random source.</summary>
-public sealed class Random(int seed)
+public sealed class Random
 {
-    private readonly System.Random _inner = new(seed);
+    private readonly System.Random _inner = new();
 
     public double NextDouble() => _inner.NextDouble();
 }
