@@ -19,10 +19,10 @@ public sealed class Celestial(string id, double meanRadius, double gravitational
 
     public BodyTemplate? BodyTemplate { get; init; }
 
-    public double3 PositionEcl { get; set; }
+    public double3 PositionEcl { get; init; }
 
     /// <summary>The turn from the body-centred inertial frame into the body-fixed one.</summary>
-    public doubleQuat Cce2Ccf { get; set; } = doubleQuat.Identity;
+    public doubleQuat Cce2Ccf { get; init; } = doubleQuat.Identity;
 
     public double3 GetPositionEcl() => PositionEcl;
 
@@ -55,9 +55,9 @@ public sealed class Vehicle(string id)
 
     public string Id { get; } = id;
 
-    public double3 PositionEcl { get; set; }
+    public double3 PositionEcl { get; init; }
 
-    public bool IsDisposed { get; set; }
+    public bool IsDisposed { get; init; }
 
     public double3 GetPositionEcl() => PositionEcl;
 }
