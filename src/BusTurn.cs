@@ -31,6 +31,9 @@ internal sealed class BusTurn
     private double3 _targetCci;
     private double3 _lastNoseCci;
 
+    // ElapsedSeconds at the reading _lastNoseCci came from.
+    private double _lastNoseSeconds;
+
     // The step cap, in sim seconds.
     private double _cap;
 
@@ -134,10 +137,11 @@ internal sealed class BusTurn
             if (!_lastNoseCci.Equals(Vec.Zero))
             {
                 // Example: a 0.5 degree swing over a 0.02 s step reads as 25 degrees per second.
-                RateDegPerSecond = Degrees(off, _lastNoseCci) / stepSeconds;
+                RateDegPerSecond = Degrees(off, _lastNoseCci) / (ElapsedSeconds - _lastNoseSeconds);
             }
 
             _lastNoseCci = off;
+            _lastNoseSeconds = ElapsedSeconds;
 
             // The bar is inclusive: exactly 2.0 degrees off still counts as on-line.
             if (OffDegrees <= OnLineDegrees)

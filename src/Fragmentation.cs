@@ -179,7 +179,7 @@ internal static class Fragmentation
         }
 
         // Sideways speed per closing speed of a fragment along the cone's axis.
-        var sin = v * Math.Sin(polar) / closing;
+        var sin = v * double.SinPi(spray.PolarDeg / 180d) / closing;
         // sin is not positive when the polar angle is 0 or 180. Example: polar 90, v 1000 and
         // speed 1000 give sin = 1, so a 10 m miss moves the burst 10 m back along the relative
         // velocity.

@@ -160,7 +160,8 @@ internal static class Radioactivity
 				_sources.RemoveAt(i);
 			}
 		}
-		_sinceBeltWrite += dt;
+		// Time with no belt to age is not kept, or a belt filled later would take it as its age.
+		_sinceBeltWrite = _belts.Count > 0 ? _sinceBeltWrite + dt : 0;
 		if (_belts.Count > 0 && _sinceBeltWrite >= BeltRewriteSeconds)
 		{
 			foreach (var belt in _belts)

@@ -102,7 +102,7 @@ internal static class ReleaseLoop
         // With a finite ceiling, a negative budget becomes the ceiling itself. For example, -1 and
         // 1500 give 1500.
         return double.IsFinite(tankCeiling)
-            ? Math.Min(PlanningBudget(budgetMetresPerSecond), tankCeiling) : budgetMetresPerSecond;
+            ? Math.Min(PlanningBudget(budgetMetresPerSecond), tankCeiling) : PlanningBudget(budgetMetresPerSecond);
     }
 
     /// <summary>

@@ -68,4 +68,18 @@ public sealed class DoseTests : IDisposable
         Radioactivity.Clear();
         Assert.Equal([natural], field.Belts);
     }
+
+    [Fact]
+    public void ABeltFilledAfterALongQuietAgesOnlyFromItsBurst()
+    {
+        var field = new MagnetosphereReference();
+        field.Belts.Add(new RadiationBeltReference(1.5, 0.3, 10, 1));
+        var body = Airless(field);
+        Radioactivity.Update(1e9);
+
+        Burst(body, new double3(1.3 * body.MeanRadius, 0, 0), 1e9);
+        var peak = field.Belts[1].PeakMilliSvPerHour;
+        Radioactivity.Update(60);
+        Assert.Equal(peak, field.Belts[1].PeakMilliSvPerHour, peak * 1e-4);
+    }
 }
