@@ -48,7 +48,7 @@ internal readonly record struct ArmourLayer(ArmourMaterial Material, double Thic
             return 0;
         }
 
-        double calibreMm = diameterMetres * 100;
+        double calibreCm = diameterMetres * 100;
         double massG = massKg * 1000;
         // The plate's thickness in calibres, stretched by obliquity. For example, 50 mm against
         // 100 mm at 60° gives 0.5 × 2^0.75 ≈ 0.84, and Shape(0.84) ≈ 0.27.
@@ -56,7 +56,7 @@ internal readonly record struct ArmourLayer(ArmourMaterial Material, double Thic
         // A non-positive damageScale leaves the factor whole instead of dividing by zero, and a
         // scale of 4 halves the limit. Length ratios under 0.1 count as 0.1.
         return Material.LambertCoefficient / (damageScale > 0 ? Math.Sqrt(damageScale) : 1)
-            * Math.Pow(Math.Max(lengthOverDiameter, 0.1), 0.15) * Math.Sqrt(Shape(z) * calibreMm * calibreMm * calibreMm / massG);
+            * Math.Pow(Math.Max(lengthOverDiameter, 0.1), 0.15) * Math.Sqrt(Shape(z) * calibreCm * calibreCm * calibreCm / massG);
     }
 
     /// <summary>
@@ -82,17 +82,17 @@ internal readonly record struct ArmourLayer(ArmourMaterial Material, double Thic
             return speed;
         }
 
-        double calibreMm = diameterMetres * 100;
+        double calibreCm = diameterMetres * 100;
         double massG = massKg * 1000;
         double z = Obliquity(thicknessMetres, diameterMetres, cosObliquity);
         // The plug of plate the shell bores through, thrown along with the shot.
-        double plateKg = Material.DensityKgPerM3 / 1000 * Math.PI * calibreMm * calibreMm * calibreMm * z / 4;
+        double plateG = Material.DensityKgPerM3 / 1000 * Math.PI * calibreCm * calibreCm * calibreCm * z / 4;
         // The shell keeps this share of its speed against a third of the plug's mass. It is always
         // below one while the plug has mass.
-        double coupling = massG / (massG + plateKg / 3);
+        double coupling = massG / (massG + plateG / 3);
         // Thin plates give an exponent near 2. A z of 3 gives 3, and from a z of 18 on it stays at
         // 8.
-        double exponent = Math.Min(2 + z / 3, 8);
+        double exponent = Math.Min(2 + z / 3, MostExponent);
         // This is positive here, since the speed exceeds the limit, so the root below is defined.
         double through = Math.Pow(speed, exponent) - Math.Pow(limit, exponent);
         return coupling * Math.Pow(through, 1 / exponent);
@@ -196,8 +196,8 @@ internal readonly record struct ArmourLayer(ArmourMaterial Material, double Thic
     {
         // The 0.1 floor matches the one in BallisticLimit. A zero diameter gives a density of
         // zero.
-        double area = Math.PI / 4 * diameterMetres * diameterMetres * Math.Max(lengthOverDiameter, 0.1) * diameterMetres;
-        return area > 0 ? massKg / area : 0;
+        double volume = Math.PI / 4 * diameterMetres * diameterMetres * Math.Max(lengthOverDiameter, 0.1) * diameterMetres;
+        return volume > 0 ? massKg / volume : 0;
     }
 
     private static double Obliquity(double thicknessMetres, double diameterMetres, double cosObliquity)

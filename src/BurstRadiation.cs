@@ -216,7 +216,7 @@ internal static class BurstRadiation
             var arrival = ArrivalSeconds(downwind);
             // The ramp runs from 0.8 to 1.2 times the arrival, plus 60 s. An arrival at 1000 s
             // ramps in between 800 and 1260 s; at the source it ramps in between 48 and 132 s.
-            var growth = Ramp.Smooth(0.8 * arrival, BurstRadiation.BeltReferenceL * arrival + BurstRadiation.PromptPhaseSeconds, ageSeconds);
+            var growth = Ramp.Smooth(0.8 * arrival, 1.2 * arrival + BurstRadiation.PromptPhaseSeconds, ageSeconds);
             if (!(growth > 0.0)) return 0.0;
             return UnitRate(downwind, across) * BurstRadiation.Decay(ageSeconds) * growth;
         }

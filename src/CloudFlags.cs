@@ -38,9 +38,9 @@ internal static class CloudFlags
     public static (bool Water, bool Weather, bool First, double Dryness, double ShockMetres) Unpack(float packed)
     {
         var normal = -packed;
-        var sub64 = normal % 64f;
+        var flags = normal % 64f;
         var shockMetres = MathF.Floor(normal / 64f);
         // Dryness comes back in sevenths, so 0.5 reads as 4/7.
-        return (sub64 % 2f > 0.5f, MathF.Floor(sub64 / 2f) % 2f < 0.5f, MathF.Floor(sub64 / 4f) % 2f > 0.5f, (double)(MathF.Floor(sub64 / 8f) / 7f), (double)shockMetres);
+        return (flags % 2f > 0.5f, MathF.Floor(flags / 2f) % 2f < 0.5f, MathF.Floor(flags / 4f) % 2f > 0.5f, MathF.Floor(flags / 8f) / DrySteps, shockMetres);
     }
 }

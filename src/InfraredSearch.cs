@@ -25,18 +25,18 @@ namespace KSArmory
         {
             // Negative air ratios are clamped to zero before the power is taken, so the optical
             // depth can never go negative.
-            double esh = System.Math.Pow(System.Math.Max(0.0, airRatioAtEye), VapourPower);
-            double tsh = System.Math.Pow(System.Math.Max(0.0, airRatioAtTarget), VapourPower);
+            double eyePowered = System.Math.Pow(System.Math.Max(0.0, airRatioAtEye), VapourPower);
+            double targetPowered = System.Math.Pow(System.Math.Max(0.0, airRatioAtTarget), VapourPower);
 
             // The logarithmic mean of the endpoints' powered air ratios, or their arithmetic mean
             // when they are equal or either is not positive; the optical depth is that mean times
             // the extinction and the range.
-            double esh4AvgOverSeg = (esh == tsh || esh <= 0.0 || tsh <= 0.0)
-                ? 0.5 * (esh + tsh)
-                : (esh - tsh) / System.Math.Log(esh / tsh);
+            double meanPowered = (eyePowered == targetPowered || eyePowered <= 0.0 || targetPowered <= 0.0)
+                ? 0.5 * (eyePowered + targetPowered)
+                : (eyePowered - targetPowered) / System.Math.Log(eyePowered / targetPowered);
             // A non-positive range gives zero optical depth, so transmission is 1. Example: mean
             // 0.5, range 1000 m gives exp(-0.0004*0.5*1000) = exp(-0.2), about 0.82.
-            return System.Math.Exp(-ExtinctionPerMetre * esh4AvgOverSeg * System.Math.Max(rangeMetres, 0.0));
+            return System.Math.Exp(-ExtinctionPerMetre * meanPowered * System.Math.Max(rangeMetres, 0.0));
         }
 
         /// <summary>

@@ -67,8 +67,8 @@ internal static class Radioactivity
 			string.Join(", ", new[] { 1000.0, 3000, 10000, 100000 }
 				.Select(r => $"{BurstRadiation.PromptDoseSv(kt, r, density * r):G2} Sv at {r / 1000:F0} km")) +
 			(plume.Lays
-				? $"; fallout {plume.Local:P0} local, {(plume.UnitRate(0, 0) * 3600):G3} Sv/h " +
-					$"at ground zero at H+1, the plume's mean fall {plume.MeanFallSeconds / BeltRewriteSeconds:F0} min"
+				? $"; fallout {plume.Local:P0} local, {(plume.UnitRate(0, 0) * BurstRadiation.SecondsPerHour):G3} Sv/h " +
+					$"at ground zero at H+1, the plume's mean fall {plume.MeanFallSeconds / 60:F0} min"
 				: "; no local fallout"));
 		// Only bursts with no cloud to hold the debris put their fission yield into a belt.
 		if (thin || !hasAir)
@@ -114,17 +114,17 @@ internal static class Radioactivity
 		}
 		// Ground and wind vectors are in the body-fixed frame, so the offset is turned into it
 		// with the body's current rotation.
-		var toHim = offset.Transform(source.Body.GetCce2Ccf());
+		var offsetCcf = offset.Transform(source.Body.GetCce2Ccf());
 		var groundRange = Vec.Len(source.GroundCcf);
-		var fall = Vec.Unit(toHim);
+		var direction = Vec.Unit(offsetCcf);
 		if (source.Plume.Lays)
 		{
-			var downwindOffset = Vec.Dot(fall, source.Downwind);
+			var downwindOffset = Vec.Dot(direction, source.Downwind);
 			// The part of the direction that is neither up nor downwind; multiplied by the ground
 			// radius it gives the crosswind distance.
-			var transverse = fall - source.Up * Vec.Dot(fall, source.Up) - source.Downwind * downwindOffset;
+			var transverse = direction - source.Up * Vec.Dot(direction, source.Up) - source.Downwind * downwindOffset;
 			// The height above the ground point's radius, never below it.
-			var over = Math.Max(Vec.Len(toHim) - groundRange, 0);
+			var over = Math.Max(Vec.Len(offsetCcf) - groundRange, 0);
 			var height = groundRange - source.Air.RadiusMetres;
 			// The air between the ground and that height; none where the body has no air.
 			var shield = source.Air.HasAir
@@ -135,13 +135,13 @@ internal static class Radioactivity
 		}
 		if (source.Cloud)
 		{
-			var (range, centre, half) = source.Plume.Cloud(source.Kt, source.Age);
+			var (downwind, height, radius) = source.Plume.Cloud(source.Kt, source.Age);
 			// The cloud edge is carried downwind and lifted to the height of its centre above the
 			// ground point's radius.
-			var edge = Vec.Unit(source.GroundCcf + source.Downwind * range) * (groundRange + centre);
-			var beyond = Vec.Len(toHim - edge);
-			dose += BurstRadiation.CloudRate(source.Plume.AloftKt(source.Age), source.Age, beyond, half,
-				BurstRadiation.Column(source.Air, edge, toHim, 8));
+			var edge = Vec.Unit(source.GroundCcf + source.Downwind * downwind) * (groundRange + height);
+			var beyond = Vec.Len(offsetCcf - edge);
+			dose += BurstRadiation.CloudRate(source.Plume.AloftKt(source.Age), source.Age, beyond, radius,
+				BurstRadiation.Column(source.Air, edge, offsetCcf, 8));
 		}
 		return dose;
 	}
@@ -186,7 +186,7 @@ internal static class Radioactivity
 			{
 				var here = DoseRateAt(craft.GetPositionEcl());
 				Log.Debug(() =>
-					$"radiation: {here * 3600 * 1000:G3} mSv/h from {_sources.Count} burst(s) at {craft.Id}");
+					$"radiation: {here * BurstRadiation.SecondsPerHour * 1000:G3} mSv/h from {_sources.Count} burst(s) at {craft.Id}");
 			}
 		}
 	}
@@ -196,7 +196,7 @@ internal static class Radioactivity
 	private static bool Spent(Source source) => source.Age >= 10 * BurstRadiation.PromptSeconds(source.Kt)
 		&& source.Age >= BeltRewriteSeconds && source.Plume.UnitRate(0, 0) * BurstRadiation.Decay(source.Age) < NegligibleSvPerSecond
 		&& (!source.Cloud || BurstRadiation.CloudRate(source.Plume.AloftKt(source.Age), source.Age, 0,
-				source.Plume.Cloud(source.Kt, source.Age).Item3, 0) < NegligibleSvPerSecond);
+				source.Plume.Cloud(source.Kt, source.Age).Radius, 0) < NegligibleSvPerSecond);
 
 	// Finds the split of a belt list this class has written into: the shells that were there before,
 	// and its own.
@@ -287,7 +287,7 @@ internal static class Radioactivity
 			// One flux-weighted sum of each share's own width squared plus its offset from the mean
 			// squared, then the one square root.
 			var width = Math.Sqrt(belt.Shares.Sum(s => s.Now * (s.Width * s.Width + (s.L - l) * (s.L - l))) / weight);
-			belt.Written = new RadiationBeltReference(l, width, weight, 0);
+			belt.Written = new RadiationBeltReference(l, width, weight, FissionBeltProtonFraction);
 			belt.Field.Belts.Add(belt.Written);
 		}
 		// The belts' pairs, rebuilt now: this class's own shell is told from the others by reference.
