@@ -121,12 +121,12 @@ internal sealed class BusTurn
         ElapsedSeconds += stepSeconds;
 
         // Normalise the reported nose; a zero vector means no reading.
-        var off = Vec.Unit(noseCci);
+        var nose = Vec.Unit(noseCci);
 
         // Only a real reading counts against the bar, and only a real reading lets the step count toward SteadySeconds - a Zero nose is no reading the turn can judge.
-        if (!off.Equals(Vec.Zero))
+        if (!nose.Equals(Vec.Zero))
         {
-            OffDegrees = Degrees(off, _targetCci);
+            OffDegrees = Degrees(nose, _targetCci);
             if (double.IsNaN(StartDegrees))
             {
                 StartDegrees = OffDegrees;
@@ -137,10 +137,10 @@ internal sealed class BusTurn
             if (!_lastNoseCci.Equals(Vec.Zero))
             {
                 // Example: a 0.5 degree swing over a 0.02 s step reads as 25 degrees per second.
-                RateDegPerSecond = Degrees(off, _lastNoseCci) / (ElapsedSeconds - _lastNoseSeconds);
+                RateDegPerSecond = Degrees(nose, _lastNoseCci) / (ElapsedSeconds - _lastNoseSeconds);
             }
 
-            _lastNoseCci = off;
+            _lastNoseCci = nose;
             _lastNoseSeconds = ElapsedSeconds;
 
             // The bar is inclusive: exactly 2.0 degrees off still counts as on-line.

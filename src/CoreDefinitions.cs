@@ -17,7 +17,7 @@ public static class CoreDefinitions
     /// are withheld and its parts are marked disabled in the catalogue.
     /// </summary>
     public static IReadOnlyList<CoreFileResult> Register(
-        IEnumerable<(string FileName, string Yaml)> files,
+        IEnumerable<(string FileName, string Text)> files,
         IReadOnlySet<string>? disabled = null)
     {
         var results = new List<CoreFileResult>();

@@ -17,5 +17,5 @@ internal static class LeakStream
     public static double ExitRadius(double holeRadius) => holeRadius * Math.Sqrt(0.61);
 
     // Plume length for an exit radius.
-    public static double WholeForMetres(double exitRadius) => (WholeForDiameters + WholeForDiameters) * exitRadius;
+    public static double WholeForMetres(double exitRadius) => 2d * WholeForDiameters * exitRadius;
 }

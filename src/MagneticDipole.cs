@@ -104,7 +104,7 @@ internal readonly record struct MagneticDipole(double3 Centre, double3 Axis, dou
         // Stop just short of the poles, where cos²λ is zero and the line collapses onto Centre.
         const double Up = Math.PI / 2.0 - 1e-4;
         const double Step = 2.0 * Up / LineSamples;
-        int hottest = 0;
+        int highest = 0;
         double peak = double.NegativeInfinity;
         for (int i = 0; i <= LineSamples; i++)
         {
@@ -113,7 +113,7 @@ internal readonly record struct MagneticDipole(double3 Centre, double3 Axis, dou
             if (signed > peak)
             {
                 peak = signed;
-                hottest = i;
+                highest = i;
             }
         }
         // The whole line is inside footRadius, so it has no footpoints.
@@ -121,7 +121,7 @@ internal readonly record struct MagneticDipole(double3 Centre, double3 Axis, dou
         {
             return 0;
         }
-        double seed = -Up + hottest * Step;
+        double seed = -Up + highest * Step;
         double? north = Descend(seed, Up, Step, Above);
         double? south = Descend(seed, -Up, -Step, Above);
         if (north == null || south == null)

@@ -27,16 +27,16 @@ internal static class SkyDispatch
         for(int i = 0; i < kinds.Count; i++)
         {
             // Copies of this kind later in the list, counted against the cap.
-            int earlierSame = 0;
+            int laterSame = 0;
             for(int j = i + 1; j < kinds.Count; j++)
             {
                 if(kinds[j] == kinds[i])
-                    earlierSame++;
+                    laterSame++;
             }
 
             // An index is kept while fewer than its cap come after it, so the last ones of each
             // kind survive. For example, four RedWave entries keep only the final two.
-            if(earlierSame < MostOf(kinds[i]))
+            if(laterSame < MostOf(kinds[i]))
                 keep.Add(i);
         }
     }

@@ -8,7 +8,7 @@ namespace KSArmory;
 public static class SpotSearch
 {
     /// <summary>
-    /// The nearest spot of the code that this is not, within the range, at which place <paramref name="canSee"/>
+    /// The nearest spot of this code that <paramref name="ownDesignator"/> did not lay, within the range, at which place <paramref name="canSee"/>
     /// finds no wall, looking at where the dot is put after <paramref name="dt"/> seconds. The delay
     /// is about the lit target of both a living guide and the perfect one's trace; <see cref="KSArmory.Tests.SpotSearchTests"/>
     /// holds where it stops.
