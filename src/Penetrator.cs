@@ -45,8 +45,7 @@ internal static class Penetrator
         double massKg, double diameterMetres, double lengthOverDiameter, double speed,
         double damageScale, double leftoverJoules, Func<int, double, double>? ram, List<CrossingResult> into)
     {
-        var output = into;
-        output.Clear();
+        into.Clear();
         // With no mass or speed the walk records nothing and the list stays empty.
         if(!(massKg > 0) || !(speed > 0)) return 0;
         double rho = ArmourLayer.RoundDensity(massKg, diameterMetres, lengthOverDiameter);
@@ -74,7 +73,7 @@ internal static class Penetrator
                     double dent = c.Layer.DentMetres(current, massKg, diameterMetres, lengthOverDiameter,
                         c.CosObliquity, damageScale);
                     // A stopping layer is charged half the round's whole remaining energy.
-                    output.Add(new CrossingResult(i, c.Index, 0.5 * joules / partJoules, false, outcome, dent));
+                    into.Add(new CrossingResult(i, c.Index, 0.5 * joules / partJoules, false, outcome, dent));
                     return 0;
                 }
                 // The layer's share is half the energy the round lost crossing it.
@@ -82,26 +81,25 @@ internal static class Penetrator
                     c.CosObliquity, c.ThicknessLeftMetres, damageScale);
                 // For example 10,000 J in and 6,000 J out leaves 4,000 J lost, so a share of 2,000
                 // J.
-                double kept = joules - 0.5 * massKg * leaving * leaving;
-                output.Add(new CrossingResult(i, c.Index, 0.5 * kept / partJoules, true, CrossingOutcome.Through,
+                double lost = joules - 0.5 * massKg * leaving * leaving;
+                into.Add(new CrossingResult(i, c.Index, 0.5 * lost / partJoules, true, CrossingOutcome.Through,
                     0));
                 current = leaving;
             }
             else if(c.Wall.Known)
             {
-                double roundJoules = 0.5 * massKg * current * current;
-                bool holed = c.Judged ?? c.Wall.Perforates(roundJoules, diameterMetres, c.ThicknessLeftMetres);
+                bool holed = c.Judged ?? c.Wall.Perforates(joules, diameterMetres, c.ThicknessLeftMetres);
                 if(!holed)
                 {
-                    double dent = c.Wall.DentMetres(roundJoules, diameterMetres);
-                    output.Add(new CrossingResult(i, c.Index, 0.5 * roundJoules / partJoules, false,
+                    double dent = c.Wall.DentMetres(joules, diameterMetres);
+                    into.Add(new CrossingResult(i, c.Index, 0.5 * joules / partJoules, false,
                         CrossingOutcome.Stopped, dent));
                     return 0;
                 }
                 // With no ram callback the round crosses a holed wall without losing speed.
                 double share = ram == null ? 0 : ram(i, current);
                 // A holed wall takes no share itself; only the ram callback can slow the round.
-                output.Add(new CrossingResult(i, c.Index, 0, true, CrossingOutcome.Through, 0));
+                into.Add(new CrossingResult(i, c.Index, 0, true, CrossingOutcome.Through, 0));
                 // Speed goes as the square root of the energy kept; the share is held to at most 1
                 // so the root never goes negative.
                 current *= Math.Sqrt(Math.Max(1 - share, 0));
@@ -109,8 +107,7 @@ internal static class Penetrator
             else
             {
                 // Neither a known layer nor a known wall: it takes half the round's energy.
-                double joules2 = 0.5 * joules;
-                output.Add(new CrossingResult(i, c.Index, joules2 / partJoules, true, CrossingOutcome.Through, 0));
+                into.Add(new CrossingResult(i, c.Index, 0.5 * joules / partJoules, true, CrossingOutcome.Through, 0));
                 // Keeping half the energy means keeping about 0.707 of the speed.
                 current *= Math.Sqrt(0.5);
             }
