@@ -152,8 +152,8 @@ namespace KSArmory
             {
                 // When the list cannot be split, belts stays as given and KSA scales the whole
                 // list as usual.
-                if (_ownBelts || !Radioactivity.TrySplitBelts(belts, out var body, out var burst)) return;
-                belts = body;
+                if (_ownBelts || !Radioactivity.TrySplitBelts(belts, out var natural, out var burst)) return;
+                belts = natural;
                 __state = burst;
             }
             catch
